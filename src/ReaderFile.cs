@@ -68,7 +68,7 @@ namespace SendMmsExample
         }
         public static string SendMms(string userid, string account, string password, string mobile, string subject, string content, string sendTime, string extno)
         {
-            string url = "http://203.0.113.5/mms.aspx";
+            string url = Environment.GetEnvironmentVariable("MMS_URL") ?? "http://203.0.113.5/mms.aspx";
             string param = "action=send&userid=" + userid + "&account=" + account + "&password=" + password + "&mobile=" + mobile + "&subject=" + subject + "&content=" + content + "&sendTime=" + sendTime + "&extno=" + extno;
             byte[] bs = Encoding.UTF8.GetBytes(param);
             string responseData = string.Empty;
