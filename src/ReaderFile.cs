@@ -81,13 +81,13 @@ namespace SendMmsExample
             Stream reqStream = req.GetRequestStream();
             reqStream.Write(bs, 0, bs.Length);
             reqStream.Flush();
-            WebResponse wr = req.GetResponse();
-            StreamReader sr = new StreamReader(wr.GetResponseStream(), Encoding.UTF8);
-            // The gateway's reply is returned as raw text; no status in it is checked here.
-            responseData = sr.ReadToEnd();
             reqStream.Close();
-            wr.Close();
-            sr.Close();
+            using (WebResponse wr = req.GetResponse())
+            using (StreamReader sr = new StreamReader(wr.GetResponseStream(), Encoding.UTF8))
+            {
+                // The gateway's reply is returned as raw text; no status in it is checked here.
+                responseData = sr.ReadToEnd();
+            }
             return responseData;
         }
     }
