@@ -49,8 +49,7 @@ namespace SendMmsExample
         {
             // With no backslash, LastIndexOf gives -1, so l is 0 and the whole path is returned.
             int l = path.LastIndexOf("\\") + 1;
-            int le = path.Length - l;
-            return path.Substring(l, le);
+            return path.Substring(l, path.Length - l);
         }
         /// <summary>
         /// 彩信文件读取
